@@ -200,7 +200,7 @@ namespace PlayWithYourPeas
             FileStream fileStream = null;
             try
             {
-                string path = Path.Combine(StorageContainer.TitleLocation, "Content\\missions.xml");
+                string path = Path.Combine(StorageContainer.TitleLocation, "Content/missions.xml");
                 fileStream = File.Open(path, FileMode.Open, FileAccess.Read);
                 XmlSerializer serializer = new XmlSerializer(typeof(Missions.Episode[]));
                 Missions.Episode[] episodes = (Missions.Episode[])serializer.Deserialize(fileStream);
@@ -223,7 +223,7 @@ namespace PlayWithYourPeas
             FileStream fileStream = null;
             try
             {
-                string path = Path.Combine(StorageContainer.TitleLocation, "Content\\missions.xml");
+                string path = Path.Combine(StorageContainer.TitleLocation, "Content/missions.xml");
                 // FileMode.Create replaces any existing file, and as in Load any error is
                 // swallowed, so a failed save gives no sign.
                 fileStream = File.Open(path, FileMode.Create, FileAccess.Write);

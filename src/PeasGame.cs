@@ -280,6 +280,9 @@ namespace PlayWithYourPeas
             : base()
         {
             mGraphics = new GraphicsDeviceManager(this);
+            // XNA 3.1's default back buffer, which the layout assumes.
+            mGraphics.PreferredBackBufferWidth = 800;
+            mGraphics.PreferredBackBufferHeight = 600;
             this.Content.RootDirectory = "Content";
 
             Window.Title = "Play With Your Peas";
@@ -352,7 +355,7 @@ namespace PlayWithYourPeas
         protected override void LoadContent()
         {
             // Load Configuration
-            string fileName = Path.Combine(StorageContainer.TitleLocation, "Content\\tuning.ini");
+            string fileName = Path.Combine(StorageContainer.TitleLocation, "Content/tuning.ini");
             mConfig = new ConfigFile(fileName);
 
             // Load Missions

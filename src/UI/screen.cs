@@ -129,7 +129,7 @@ namespace PlayWithYourPeas.UI
 				{
 					Widget hitWidget = GetWidgetAtClientPos(clickEvent.Position);
 
-					if (hitWidget != null && clickEvent.Button == MouseClickEvent.Buttons.LEFT_BUTTON && hitWidget.CanAcceptFocus)
+					if (hitWidget != null && clickEvent.Button == MouseButtons.LEFT && hitWidget.CanAcceptFocus)
 					{
 						//  deactivate current widget
 						Widget currentWidget = (mActiveWidget > 0) ? mWidgets[mActiveWidget - 1] : null;

@@ -41,7 +41,7 @@ namespace PlayWithYourPeas.UI.Widgets
 			// widget has focus never clicks it.
 			KeyDownEvent keyDownEvent = (IsActive) ? inputEvent as KeyDownEvent : null;
 
-			if ((clickEvent != null && clickEvent.Button == MouseClickEvent.Buttons.LEFT_BUTTON && IsPositionInClientArea(clickEvent.Position)) ||
+			if ((clickEvent != null && clickEvent.Button == MouseButtons.LEFT && IsPositionInClientArea(clickEvent.Position)) ||
 				(keyDownEvent != null && keyDownEvent.IsSpecialKey && keyDownEvent.KeyAsSpecialKey == SpecialKeys.ENTER))
 			{
 				// A keyboard click has no pointer position, so handlers receive the origin
@@ -63,13 +63,13 @@ namespace PlayWithYourPeas.UI.Widgets
 				// The pressed flag only changes how the button is drawn. A release anywhere clears
 				// it, even outside the button, so it cannot stay stuck down.
 				MouseDownEvent mouseDownEvent = inputEvent as MouseDownEvent;
-				if (mouseDownEvent != null && mouseDownEvent.Button == MouseClickEvent.Buttons.LEFT_BUTTON && IsPositionInClientArea(mouseDownEvent.Position))
+				if (mouseDownEvent != null && mouseDownEvent.Button == MouseButtons.LEFT && IsPositionInClientArea(mouseDownEvent.Position))
 				{
 					mIsDown = true;
 				}
 
 				MouseUpEvent mouseUpEvent = inputEvent as MouseUpEvent;
-				if (mouseUpEvent != null && mouseUpEvent.Button == MouseClickEvent.Buttons.LEFT_BUTTON)
+				if (mouseUpEvent != null && mouseUpEvent.Button == MouseButtons.LEFT)
 				{
 					mIsDown =false;
 				}

@@ -1,0 +1,13 @@
+namespace PlayWithYourPeas
+{
+    static class Program
+    {
+        static void Main()
+        {
+            using (PeasGame game = new PeasGame())
+            {
+                game.Run();
+            }
+        }
+    }
+}
