@@ -169,18 +169,14 @@ namespace PlayWithYourPeas
         }
 
         /// <summary>
-        /// Layer 0 draws the shadow, which a ghost has none of, and layer 1 the body by emotion, or
-        /// the ghost. Each texture is centred on the position plus its offset.
+        /// Layer 0 draws the shadow and layer 1 the body by emotion, or the ghost. Each texture is
+        /// centred on the position plus its offset.
         /// </summary>
         public void Display(SpriteBatch spriteBatch, int layer)
         {
             Asset.Texture texture;
             if (layer == 0)
             {
-                if (mState == State.DEAD)
-                {
-                    return;
-                }
                 texture = mAsset.mTextures[0];
             }
             else
