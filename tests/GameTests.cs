@@ -163,27 +163,34 @@ namespace PlayWithYourPeas.Tests
             start.WorkingDirectory = AppContext.BaseDirectory;
             using (Process game = Process.Start(start))
             {
+                // A window may go between listing it and reading its process: the error that gives
+                // is ignored, where Xlib's own handler would end the process.
+                XSetErrorHandler(sIgnoreErrors);
                 IntPtr display = XOpenDisplay(IntPtr.Zero);
                 IntPtr window = IntPtr.Zero;
                 for (int tries = 0; tries < 300 && window == IntPtr.Zero; tries++)
                 {
                     Thread.Sleep(100);
-                    window = FindWindow(display, XDefaultRootWindow(display), "Play With Your Peas");
+                    window = FindWindow(display, XDefaultRootWindow(display), XInternAtom(display, "_NET_WM_PID", false), game.Id);
                 }
                 Assert.NotEqual(IntPtr.Zero, window);
 
-                // What a window manager sends when the player closes the window.
+                // What a window manager sends when the player closes the window; sent again while the
+                // game may still be starting.
                 XClientMessageEvent close = new XClientMessageEvent();
                 close.type = 33;
                 close.window = window;
                 close.message_type = XInternAtom(display, "WM_PROTOCOLS", false);
                 close.format = 32;
                 close.data0 = XInternAtom(display, "WM_DELETE_WINDOW", false);
-                XSendEvent(display, window, false, IntPtr.Zero, ref close);
-                XFlush(display);
+                bool exited = false;
+                for (int tries = 0; tries < 15 && !exited; tries++)
+                {
+                    XSendEvent(display, window, false, IntPtr.Zero, ref close);
+                    XFlush(display);
+                    exited = game.WaitForExit(2000);
+                }
                 XCloseDisplay(display);
-
-                bool exited = game.WaitForExit(30000);
                 if (!exited)
                 {
                     game.Kill();
@@ -193,7 +200,11 @@ namespace PlayWithYourPeas.Tests
             }
         }
 
-        static IntPtr FindWindow(IntPtr display, IntPtr parent, string name)
+        /// <summary>
+        /// The window of the process, among the parent's descendants; the tests' own games have
+        /// windows of the same name.
+        /// </summary>
+        static IntPtr FindWindow(IntPtr display, IntPtr parent, IntPtr pidAtom, int pid)
         {
             IntPtr root, grandParent, children;
             uint count;
@@ -202,14 +213,16 @@ namespace PlayWithYourPeas.Tests
             for (int i = 0; i < count && found == IntPtr.Zero; i++)
             {
                 IntPtr child = Marshal.ReadIntPtr(children, i * IntPtr.Size);
-                IntPtr windowName;
-                if (XFetchName(display, child, out windowName) != 0 && windowName != IntPtr.Zero && Marshal.PtrToStringAnsi(windowName) == name)
+                IntPtr type, items, bytesAfter, value;
+                int format;
+                if (XGetWindowProperty(display, child, pidAtom, IntPtr.Zero, (IntPtr)1, false, IntPtr.Zero, out type, out format, out items, out bytesAfter, out value) == 0 &&
+                    value != IntPtr.Zero && Marshal.ReadInt32(value) == pid)
                 {
                     found = child;
                 }
                 else
                 {
-                    found = FindWindow(display, child, name);
+                    found = FindWindow(display, child, pidAtom, pid);
                 }
             }
             return found;
@@ -228,11 +241,16 @@ namespace PlayWithYourPeas.Tests
             public IntPtr data0;
         }
 
+        delegate int XErrorHandler(IntPtr display, IntPtr errorEvent);
+        static XErrorHandler sIgnoreErrors = (display, errorEvent) => 0;
+
+        [DllImport("libX11.so.6")] static extern IntPtr XSetErrorHandler(XErrorHandler handler);
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] static extern IntPtr XDefaultRootWindow(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out uint count);
-        [DllImport("libX11.so.6")] static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+        [DllImport("libX11.so.6")] static extern int XGetWindowProperty(IntPtr display, IntPtr window, IntPtr property, IntPtr offset, IntPtr length, bool delete, IntPtr type,
+            out IntPtr actualType, out int actualFormat, out IntPtr items, out IntPtr bytesAfter, out IntPtr value);
         [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
         [DllImport("libX11.so.6")] static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr eventMask, ref XClientMessageEvent sendEvent);
         [DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
