@@ -24,7 +24,8 @@ namespace PlayWithYourPeas.Tests
             {
                 Assert.Equal(800, game.GraphicsDevice.Viewport.Width);
                 Assert.Equal(600, game.GraphicsDevice.Viewport.Height);
-                Assert.Equal(12.0f, game.PeaRadius);
+                Assert.Equal(12.0f, game.GetSetting("gameplay", "pea_radius").GetValueAsFloat());
+                Assert.Null(game.GetSetting("nothing", "pea_radius"));
                 Assert.NotNull(game.Assets[(int)Asset.AType.PEA].mTextures[4].texture);
                 Assert.True(game.UIManager.IsShown("scnStartGame"));
                 UI.Screen start = game.UIManager.FindScreen("scnStartGame");
@@ -114,13 +115,12 @@ namespace PlayWithYourPeas.Tests
             using (TestGame game = new TestGame())
             {
                 game.ChooseEpisode(1);
-                int limit = game.Entities.Count + 10;
                 for (int i = 0; i < 12; i++)
                 {
                     game.Click(new Vector2(100 + i * 50, 100), MouseButtons.RIGHT);
                 }
                 Assert.Equal(10, game.PeasSpawned);
-                Assert.Equal(limit, game.Entities.Count);
+                Assert.Equal(10, game.Entities.Count);
                 Assert.Equal(new Vector2(150, 100), game.Entities[1].Position);
                 Assert.Equal(State.PATHFINDING, game.Entities[1].State);
             }
