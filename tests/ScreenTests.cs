@@ -13,12 +13,7 @@ namespace PlayWithYourPeas.Tests
     {
         static KeyPressEvent Press(byte key, params SpecialKeys[] held)
         {
-            bool[] specialKeys = new bool[(int)SpecialKeys.Count];
-            foreach (SpecialKeys special in held)
-            {
-                specialKeys[(int)special] = true;
-            }
-            return new KeyPressEvent(key, specialKeys);
+            return new KeyPressEvent(key, TestGame.Held(held));
         }
 
         static T Add<T>(Screen screen, T widget, float y) where T : Widget

@@ -89,12 +89,21 @@ namespace PlayWithYourPeas.Tests
         /// </summary>
         public void Key(byte key, params SpecialKeys[] held)
         {
+            bool[] specialKeys = Held(held);
+            Input(new KeyDownEvent(key, specialKeys), new KeyUpEvent(key, specialKeys), new KeyPressEvent(key, specialKeys));
+        }
+
+        /// <summary>
+        /// The special-key states that key events carry, with the given keys down.
+        /// </summary>
+        public static bool[] Held(params SpecialKeys[] held)
+        {
             bool[] specialKeys = new bool[(int)SpecialKeys.Count];
             foreach (SpecialKeys special in held)
             {
                 specialKeys[(int)special] = true;
             }
-            Input(new KeyDownEvent(key, specialKeys), new KeyUpEvent(key, specialKeys), new KeyPressEvent(key, specialKeys));
+            return specialKeys;
         }
 
         public void Type(string text)
