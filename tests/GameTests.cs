@@ -176,16 +176,17 @@ namespace PlayWithYourPeas.Tests
                 Assert.NotEqual(IntPtr.Zero, window);
 
                 // What a window manager sends when the player closes the window; sent again while the
-                // game may still be starting.
+                // game may still be starting, to the window found anew, as its first window may go.
                 XClientMessageEvent close = new XClientMessageEvent();
                 close.type = 33;
-                close.window = window;
                 close.message_type = XInternAtom(display, "WM_PROTOCOLS", false);
                 close.format = 32;
                 close.data0 = XInternAtom(display, "WM_DELETE_WINDOW", false);
                 bool exited = false;
                 for (int tries = 0; tries < 15 && !exited; tries++)
                 {
+                    window = FindWindow(display, XDefaultRootWindow(display), XInternAtom(display, "_NET_WM_PID", false), game.Id);
+                    close.window = window;
                     XSendEvent(display, window, false, IntPtr.Zero, ref close);
                     XFlush(display);
                     exited = game.WaitForExit(2000);
