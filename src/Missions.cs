@@ -205,12 +205,13 @@ namespace PlayWithYourPeas
                 XmlSerializer serializer = new XmlSerializer(typeof(Missions.Episode[]));
                 Missions.Episode[] episodes = (Missions.Episode[])serializer.Deserialize(fileStream);
                 // Appends, so a second Load adds the same episodes again. Any failure, such as a
-                // missing file or bad XML, is swallowed before this line and leaves the list as it
-                // was.
+                // missing file or bad XML, is thrown on to the caller before this line and leaves
+                // the list as it was.
                 mEpisodes.AddRange(episodes);
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -224,8 +225,8 @@ namespace PlayWithYourPeas
             try
             {
                 string path = Path.Combine(StorageContainer.TitleLocation, "Content/missions.xml");
-                // FileMode.Create replaces any existing file, and as in Load any error is
-                // swallowed, so a failed save gives no sign.
+                // FileMode.Create replaces any existing file, and as in Load any error is thrown
+                // on to the caller.
                 fileStream = File.Open(path, FileMode.Create, FileAccess.Write);
                 XmlSerializer serializer = new XmlSerializer(typeof(Missions.Episode[]));
                 // Episodes yields a copy of the list, which serializes to the Episode array shape
@@ -235,6 +236,7 @@ namespace PlayWithYourPeas
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {

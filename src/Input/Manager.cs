@@ -119,7 +119,7 @@ namespace PlayWithYourPeas.Input
                 }
             }
             // Check numerals
-            for (byte i = 47; i <= (byte)Keys.D9; ++i)
+            for (byte i = (byte)Keys.D0; i <= (byte)Keys.D9; ++i)
             {
                 // Numeral and letter events carry the raw XNA key value cast to byte, unlike the
                 // special keys above.

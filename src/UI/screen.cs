@@ -183,7 +183,8 @@ namespace PlayWithYourPeas.UI
 					!keyEvent.IsSpecialKeyDown(SpecialKeys.RIGHT_SHIFT))
 				{
 					int startWidget = 0;
-					int currentWidget = 0;
+					// With no focus, currentWidget lies past the end, so no widget is skipped.
+					int currentWidget = mWidgets.Count;
 					if (mActiveWidget > 0)
 					{
 						startWidget = mActiveWidget;
@@ -216,7 +217,7 @@ namespace PlayWithYourPeas.UI
 
 					if (startWidget != mWidgets.Count && startWidget != currentWidget)
 					{
-						bool hasCurrent = (mActiveWidget != 0);
+						bool hasCurrent = (mActiveWidget > 0);
 						mActiveWidget = startWidget + 1;
 						// The new widget is activated before the old one is deactivated.
 						mWidgets[startWidget].OnActivate();
@@ -229,7 +230,7 @@ namespace PlayWithYourPeas.UI
 				else
 				{
 					int startWidget = 0;
-					int currentWidget = 0;
+					int currentWidget = -1;
 					if (mActiveWidget > 0)
 					{
 						startWidget = mActiveWidget - 2;
@@ -261,7 +262,7 @@ namespace PlayWithYourPeas.UI
 
 					if (startWidget >= 0 && startWidget != currentWidget)
 					{
-						bool hasCurrent = (mActiveWidget != 0);
+						bool hasCurrent = (mActiveWidget > 0);
 						mActiveWidget = startWidget + 1;
 						mWidgets[startWidget].OnActivate();
 						if (hasCurrent)
