@@ -558,7 +558,7 @@ namespace PlayWithYourPeas
 
             // The grid is 10 cells of 70 pixels, 700 pixels wide, and is centred in the viewport.
             // Its bottom edge (row 0) rests on the middle of the plate, 5 pixels higher.
-            mGameGridOrigin.X = (mGraphics.GraphicsDevice.Viewport.Width - (70 * 10)) / 2;
+            mGameGridOrigin.X = (mGraphics.GraphicsDevice.Viewport.Width - (Cell.kWidth * kGameGridCellsW)) / 2;
             mGameGridOrigin.Y = mPlatePosition.Y + mAssetTextures[(int)Textures.PLATE].Height / 2 - 5.0f;
 
             // Cells must be created after mGameGridOrigin is set, because GetScreenLocation reads
@@ -584,11 +584,11 @@ namespace PlayWithYourPeas
                 GetScreenLocation(kGameGridCellsW - 1, kGameGridCellsH - 1, out p1);
                 GetScreenLocation(0, 0, out p2);
                 GetScreenLocation(kGameGridCellsW - 1, 0, out p3);
-                p2.Y += 50.0f;
-                p3.Y += 50.0f;
+                p2.Y += Cell.kHeight;
+                p3.Y += Cell.kHeight;
 
-                p1.X += 70.0f;
-                p3.X += 70.0f;
+                p1.X += Cell.kWidth;
+                p3.X += Cell.kWidth;
 
                 Vector2 vUp = new Vector2(0, -1);
                 Vector2 vRight = new Vector2(1, 0);
@@ -1023,14 +1023,12 @@ namespace PlayWithYourPeas
 
         public bool GetGridLocation(Vector2 screenPos, out int xPos, out int yPos)
         {
-            float width = 70.0f;
-            float height = 50.0f;
             // Grid rows count upward from the origin, so Y is flipped: a point 1 to 50 pixels
             // above mGameGridOrigin.Y gives row 0. Cells are 70 by 50 pixels; with the origin at
             // X=100, screen X 245 gives column 2. Math.Floor keeps points left of or below the
             // grid negative, so they fail the range check instead of truncating to 0.
-            xPos = (int)Math.Floor((screenPos.X - mGameGridOrigin.X) / width);
-            yPos = (int)Math.Floor((mGameGridOrigin.Y - screenPos.Y) / height);
+            xPos = (int)Math.Floor((screenPos.X - mGameGridOrigin.X) / Cell.kWidth);
+            yPos = (int)Math.Floor((mGameGridOrigin.Y - screenPos.Y) / Cell.kHeight);
             if (xPos < 0 || xPos >= kGameGridCellsW || yPos < 0 || yPos >= kGameGridCellsH)
             {
                 return false;
@@ -1039,12 +1037,10 @@ namespace PlayWithYourPeas
         }
         public void GetScreenLocation(int xPos, int yPos, out Vector2 screenPos)
         {
-            float width = 70.0f;
-            float height = 50.0f;
             // Returns the top-left corner of the cell, which is one cell height above its bottom
             // edge; that is why yPos + 1 is used. Cell (0,0) sits at origin + (0, -50), matching
             // the flipped rows of GetGridLocation.
-            Vector2 v = new Vector2(width * xPos, -height * (yPos + 1));
+            Vector2 v = new Vector2(Cell.kWidth * xPos, -Cell.kHeight * (yPos + 1));
             screenPos = mGameGridOrigin + v;
         }
         public bool IsValidCellPosition(int xPos, int yPos)

@@ -196,12 +196,12 @@ namespace PlayWithYourPeas
             mGame.GetGridLocation(position, out cellX, out cellY);
 
             // death collsions
-            if (cellX < 0 || cellX >= 10 || cellY < 0)
+            if (cellX < 0 || cellX >= PeasGame.kGameGridCellsW || cellY < 0)
             {
                 return State.DEAD;
             }
 
-            if (cellY < 10)
+            if (cellY < PeasGame.kGameGridCellsH)
             {
                 mEntity.RecordPath(cellX, cellY);
             }

@@ -39,7 +39,7 @@ namespace PlayWithYourPeas.Input
         /// Sized for the 23 special keys. The constructor copies into it, so a longer source array
         /// makes CopyTo throw and a shorter one leaves the remaining flags false.
         /// </summary>
-        private bool[] mSpecialKeys = new bool[23];
+        private bool[] mSpecialKeys = new bool[(int)SpecialKeys.Count];
 
         #endregion
         #region Properties
@@ -56,7 +56,7 @@ namespace PlayWithYourPeas.Input
         }
         public bool IsSpecialKey
         {
-            get { return mKey < 23; }
+            get { return mKey < (byte)SpecialKeys.Count; }
         }
         public char KeyAsCharacter
         {
@@ -68,9 +68,9 @@ namespace PlayWithYourPeas.Input
                 {
                     return ' ';
                 }
-                else if (mKey <= 57 || IsSpecialKeyDown(SpecialKeys.LEFT_SHIFT) || IsSpecialKeyDown(SpecialKeys.RIGHT_SHIFT))
+                else if (mKey <= (byte)Keys.D9 || IsSpecialKeyDown(SpecialKeys.LEFT_SHIFT) || IsSpecialKeyDown(SpecialKeys.RIGHT_SHIFT))
                 {
-                    // Codes up to 57, including the numerals, are returned as they are whatever
+                    // Codes up to D9, including the numerals, are returned as they are whatever
                     // the shift state. Letters are returned as they are only while either shift
                     // key is down; otherwise they come back as the key code plus 32.
                     return (char)mKey;
@@ -116,7 +116,7 @@ namespace PlayWithYourPeas.Input
         #region Class Variables
 
         private byte mKey;
-        private bool[] mSpecialKeys = new bool[23];
+        private bool[] mSpecialKeys = new bool[(int)SpecialKeys.Count];
 
         #endregion
         #region Properties
@@ -131,7 +131,7 @@ namespace PlayWithYourPeas.Input
         }
         public bool IsSpecialKey
         {
-            get { return mKey < 23; }
+            get { return mKey < (byte)SpecialKeys.Count; }
         }
         public char KeyAsCharacter
         {
@@ -141,7 +141,7 @@ namespace PlayWithYourPeas.Input
                 {
                     return ' ';
                 }
-                else if (mKey <= 57 || IsSpecialKeyDown(SpecialKeys.LEFT_SHIFT) || IsSpecialKeyDown(SpecialKeys.RIGHT_SHIFT))
+                else if (mKey <= (byte)Keys.D9 || IsSpecialKeyDown(SpecialKeys.LEFT_SHIFT) || IsSpecialKeyDown(SpecialKeys.RIGHT_SHIFT))
                 {
                     return (char)mKey;
                 }
@@ -184,7 +184,7 @@ namespace PlayWithYourPeas.Input
         #region Class Variables
 
         private byte mKey;
-        private bool[] mSpecialKeys = new bool[23];
+        private bool[] mSpecialKeys = new bool[(int)SpecialKeys.Count];
 
         #endregion
         #region Properties
@@ -199,7 +199,7 @@ namespace PlayWithYourPeas.Input
         }
         public bool IsSpecialKey
         {
-            get { return mKey < 23; }
+            get { return mKey < (byte)SpecialKeys.Count; }
         }
         public char KeyAsCharacter
         {
@@ -209,7 +209,7 @@ namespace PlayWithYourPeas.Input
                 {
                     return ' ';
                 }
-                else if (mKey <= 57 || IsSpecialKeyDown(SpecialKeys.LEFT_SHIFT) || IsSpecialKeyDown(SpecialKeys.RIGHT_SHIFT))
+                else if (mKey <= (byte)Keys.D9 || IsSpecialKeyDown(SpecialKeys.LEFT_SHIFT) || IsSpecialKeyDown(SpecialKeys.RIGHT_SHIFT))
                 {
                     return (char)mKey;
                 }
