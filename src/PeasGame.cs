@@ -537,21 +537,21 @@ namespace PlayWithYourPeas
             Random rand = new Random(DateTime.Now.Millisecond);
             mClouds[0] = new Cloud();
             mClouds[0].mTexture = mAssetTextures[(int)Textures.CLOUD3];
-            mClouds[0].mPosition.X = (float)rand.Next(0, mGraphics.GraphicsDevice.Viewport.Width);
+            mClouds[0].mPosition.X = rand.Next(0, mGraphics.GraphicsDevice.Viewport.Width);
             mClouds[0].mPosition.Y = 50;
             mClouds[0].mVelocity.X = 0.02f;
             mClouds[0].mVelocity.Y = 0.00f;
 
             mClouds[1] = new Cloud();
             mClouds[1].mTexture = mAssetTextures[(int)Textures.CLOUD1];
-            mClouds[1].mPosition.X = (float)rand.Next(0, mGraphics.GraphicsDevice.Viewport.Width);
+            mClouds[1].mPosition.X = rand.Next(0, mGraphics.GraphicsDevice.Viewport.Width);
             mClouds[1].mPosition.Y = 75;
             mClouds[1].mVelocity.X = 0.0025f;
             mClouds[1].mVelocity.Y = 0.00f;
 
             mClouds[2] = new Cloud();
             mClouds[2].mTexture = mAssetTextures[(int)Textures.CLOUD2];
-            mClouds[2].mPosition.X = (float)rand.Next(0, mGraphics.GraphicsDevice.Viewport.Width);
+            mClouds[2].mPosition.X = rand.Next(0, mGraphics.GraphicsDevice.Viewport.Width);
             mClouds[2].mPosition.Y = 200;
             mClouds[2].mVelocity.X = 0.01f;
             mClouds[2].mVelocity.Y = 0.00f;
@@ -1192,8 +1192,7 @@ namespace PlayWithYourPeas
             {
                 return null;
             }
-            Setting val = sgroup.Settings[setting];
-            return val;
+            return sgroup.Settings[setting];
         }
         private void DoSaveGame()
         {
@@ -1257,7 +1256,7 @@ namespace PlayWithYourPeas
                         // every cell before connections are rebuilt. Connections must be rebuilt
                         // only after the whole grid is filled, because each update reads
                         // neighbouring cells.
-                        mCells[x, y] = (Cell)saveData.Cells[index];
+                        mCells[x, y] = saveData.Cells[index];
                         index++;
                     }
                 }

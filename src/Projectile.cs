@@ -67,10 +67,9 @@ namespace PlayWithYourPeas
                 mStartPos = mEntity.Position;
             }
 
-            Vector2 intendedPosition = mEntity.Position;
             Vector2 position = mEntity.Position;
             int i, j;
-            mGame.GetGridLocation(intendedPosition, out i, out j);
+            mGame.GetGridLocation(position, out i, out j);
             Surface[] allSurfaces;
             // Only the surfaces gathered around the starting cell are tested, so a long step can
             // pass cells whose surfaces were not gathered.
@@ -157,7 +156,7 @@ namespace PlayWithYourPeas
                     // did we have any left over movement.  If so we need to keep applying it.
                     if (preBounce.LengthSquared() >= kMinVelocityToBounce)
                     {
-                        Vector2 newVel = new Vector2();
+                        Vector2 newVel;
                         Vector2 normal = intersectedSurface.Normal;
 
                         Vector2.Reflect(ref preBounce, ref normal, out newVel);
@@ -213,7 +212,7 @@ namespace PlayWithYourPeas
                 // Fall height is rounded to whole cells. For example, a 130 px drop is 130/50 =
                 // 2.6, which rounds to 3 cells. This kills a non-bouncy pea, which can only
                 // survive more than 2 cells on gel or springs.
-                int numCells = (int) Math.Floor( (position.Y-mStartPos.Y)/(Cell.kHeight*1.0f) + 0.5f );
+                int numCells = (int) Math.Floor( (position.Y-mStartPos.Y)/Cell.kHeight + 0.5f );
                 if ((!bIsBouncy && numCells > 2) ||
                     (bIsBouncy && numCells > 4))
                 {

@@ -52,8 +52,7 @@ namespace PlayWithYourPeas.UI.Widgets
 					// Characters beyond MaxLength are dropped but still reported as handled.
 					if (mText.Length < mMaxLength)
 					{
-						char key = keyEvent.KeyAsCharacter;
-						mText += key;
+						mText += keyEvent.KeyAsCharacter;
 					}
 					mCursorFlashTime = 0.0f;
 					return true;
