@@ -1,6 +1,6 @@
 /*
  * Polls the keyboard and mouse on each call to Update and turns the difference from the previous
- * poll into a list of input events. Only the mapped special keys, the range from 47 to D9 and the
+ * poll into a list of input events. Only the mapped special keys, the numerals D0 to D9 and the
  * letters A to Z are checked. For each of them, a change to down gives a KeyDownEvent, and a
  * change to up gives a KeyUpEvent followed by a KeyPressEvent. Every key event carries a snapshot
  * of which special keys are down in this poll. The left, right and middle buttons get the same
