@@ -177,7 +177,7 @@ namespace PlayWithYourPeas
             // Set when a floor ramp is covered from above, or a ceiling ramp is supported from
             // below, by something other than a matching ramp. The ramp then acts like a full
             // block, so both side walls are added whatever the neighbours are.
-            bool bIgnoreSameHeighRampSurfaces = false;
+            bool bIgnoreSameHeightRampSurfaces = false;
 
             // No top surface when a block lies above. The exception is a floor ramp under a
             // ceiling ramp: the two leave an open wedge, so the sloped top surface is still built.
@@ -188,7 +188,7 @@ namespace PlayWithYourPeas
                 if (    this.Asset.mType == Asset.AType.BLOCK_RAMP_L ||
                         this.Asset.mType == Asset.AType.BLOCK_RAMP_R)
                 {
-                    bIgnoreSameHeighRampSurfaces = true;
+                    bIgnoreSameHeightRampSurfaces = true;
                 }
 
             } 
@@ -220,7 +220,7 @@ namespace PlayWithYourPeas
             {
                 if (this.Asset.mType == Asset.AType.BLOCK_RAMP_TL || this.Asset.mType == Asset.AType.BLOCK_RAMP_TR)
                 {
-                    bIgnoreSameHeighRampSurfaces = true;
+                    bIgnoreSameHeightRampSurfaces = true;
                 }
             }
             else
@@ -243,9 +243,9 @@ namespace PlayWithYourPeas
             if( cells[(int)Connections.LEFT] == null || cells[(int)Connections.LEFT].Asset == null ||
                 cells[(int)Connections.LEFT].Asset.mType == Asset.AType.BLOCK_RAMP_R ||
                 cells[(int)Connections.LEFT].Asset.mType == Asset.AType.BLOCK_RAMP_TR ||
-                bIgnoreSameHeighRampSurfaces)
+                bIgnoreSameHeightRampSurfaces)
             {
-                if( bIgnoreSameHeighRampSurfaces || (this.Asset.mType != Asset.AType.BLOCK_RAMP_L && this.Asset.mType != Asset.AType.BLOCK_RAMP_TL) )
+                if( bIgnoreSameHeightRampSurfaces || (this.Asset.mType != Asset.AType.BLOCK_RAMP_L && this.Asset.mType != Asset.AType.BLOCK_RAMP_TL) )
                 {
                     int index = (int)SurfaceType.LEFT;
                     mSurfaces[index] = new Surface(kOffsets[index, 0], kOffsets[index, 1], kNormals[index], kDirections[index], this);
@@ -257,9 +257,9 @@ namespace PlayWithYourPeas
             if (cells[(int)Connections.RIGHT] == null || cells[(int)Connections.RIGHT].Asset == null ||
                 cells[(int)Connections.RIGHT].Asset.mType == Asset.AType.BLOCK_RAMP_L ||
                 cells[(int)Connections.RIGHT].Asset.mType == Asset.AType.BLOCK_RAMP_TL ||
-                bIgnoreSameHeighRampSurfaces)
+                bIgnoreSameHeightRampSurfaces)
             {
-                if (bIgnoreSameHeighRampSurfaces || (this.Asset.mType != Asset.AType.BLOCK_RAMP_R && this.Asset.mType != Asset.AType.BLOCK_RAMP_TR))
+                if (bIgnoreSameHeightRampSurfaces || (this.Asset.mType != Asset.AType.BLOCK_RAMP_R && this.Asset.mType != Asset.AType.BLOCK_RAMP_TR))
                 {
                     int index = (int)SurfaceType.RIGHT;
                     mSurfaces[index] = new Surface(kOffsets[index, 0], kOffsets[index, 1], kNormals[index], kDirections[index], this);

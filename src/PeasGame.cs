@@ -1424,38 +1424,38 @@ namespace PlayWithYourPeas
                     {
                         Vector2 screenPos;
                         GetScreenLocation(xPos, yPos, out screenPos);
-                        Textures polygon = Textures.PLACE_BLOCK_NORMAL;
+                        Textures placeTexture = Textures.PLACE_BLOCK_NORMAL;
 
                         if (mSelectedButton == ToolboxButtons.PLACE_BLOCK_NORMAL)
                         {
-                            polygon = Textures.PLACE_BLOCK_NORMAL;
+                            placeTexture = Textures.PLACE_BLOCK_NORMAL;
                         }
                         else if (mSelectedButton == ToolboxButtons.PLACE_BLOCK_GEL)
                         {
-                            polygon = Textures.PLACE_BLOCK_GEL;
+                            placeTexture = Textures.PLACE_BLOCK_GEL;
                         }
                         else if (mSelectedButton == ToolboxButtons.PLACE_BLOCK_RAMP_L)
                         {
-                            polygon = Textures.PLACE_BLOCK_RAMP_L;
+                            placeTexture = Textures.PLACE_BLOCK_RAMP_L;
                         }
                         else if (mSelectedButton == ToolboxButtons.PLACE_BLOCK_RAMP_R)
                         {
-                            polygon = Textures.PLACE_BLOCK_RAMP_R;
+                            placeTexture = Textures.PLACE_BLOCK_RAMP_R;
                         }
                         else if (mSelectedButton == ToolboxButtons.PLACE_BLOCK_RAMP_TL)
                         {
-                            polygon = Textures.PLACE_BLOCK_RAMP_TL;
+                            placeTexture = Textures.PLACE_BLOCK_RAMP_TL;
                         }
                         else if (mSelectedButton == ToolboxButtons.PLACE_BLOCK_RAMP_TR)
                         {
-                            polygon = Textures.PLACE_BLOCK_RAMP_TR;
+                            placeTexture = Textures.PLACE_BLOCK_RAMP_TR;
                         }
                         else if (mSelectedButton == ToolboxButtons.PLACE_SPRING)
                         {
-                            polygon = Textures.PLACE_SPRING;
+                            placeTexture = Textures.PLACE_SPRING;
                         }
                         mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-                        mSpriteBatch.Draw(mAssetTextures[(int)polygon], screenPos, Color.White);
+                        mSpriteBatch.Draw(mAssetTextures[(int)placeTexture], screenPos, Color.White);
                         mSpriteBatch.End();
                     }
                 }

@@ -227,8 +227,8 @@ namespace PlayWithYourPeas
                     int totalBounces = mEntity.TotalBounces;
                     mGame.ScorePea(mEntity);
                     
-                    int effectiveVelocity = velocity.X >= 0 ? 1 : -1;
-                    mEntity.PathfinderState = new Pathfinder(mGame, mEntity, effectiveVelocity);
+                    int direction = velocity.X >= 0 ? 1 : -1;
+                    mEntity.PathfinderState = new Pathfinder(mGame, mEntity, direction);
 
                     if (totalBounces > 1)
                     {

@@ -112,12 +112,12 @@ namespace PlayWithYourPeas.UI.Widgets
 			string actualText = mText;
 			// Characters are removed from the front until the text fits, keeping the end visible
 			// where typing happens. At width 100, if "abcdef" measures 120, "bcdef" is tried next.
-			int startStop = mText.Length;
+			int textLength = mText.Length;
 			do
 			{
-				actualText = mText.Substring(mText.Length - startStop);
+				actualText = mText.Substring(mText.Length - textLength);
 				textSize = font.MeasureString(actualText);
-				startStop--;
+				textLength--;
 			}
 			while (textSize.X >= Size.X);
 
